@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Net.Http;
+using System.Web.Services.Protocols;
+using System.Xml.Serialization;
+
+namespace ObdaZa
+{
+    public class AgH2OAPI
+    {
+        public string Token { get; set; }
+        public string LoginID { get; set; }
+    } 
+}
