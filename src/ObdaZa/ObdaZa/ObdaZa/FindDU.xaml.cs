@@ -197,7 +197,7 @@ namespace ObdaZa
 				} else {
 					sc = sx;
 				}
-				for (int i = 0; i < 36; i++) {
+				for (int i = 0; i < 72; i++) {
 					if (Pt [i].X > 0 && Pt [i].Y > 0) {
 						Pt [i].X = Pt [i].X - MinX;
 						Pt [i].Y = Pt [i].Y - MinY;
@@ -226,7 +226,7 @@ namespace ObdaZa
 					double xx = mxx;
 					mxx = mxy;
 					mxy = xx;
-					for (int i = 0; i < 36; i++) {
+					for (int i = 0; i < 72; i++) {
 						if (Pt [i].X >= 0 || Pt [i].Y >= 0) {
 							xx = Pt [i].X;
 							Pt [i].X = mxx - Pt[i].Y;
@@ -242,7 +242,7 @@ namespace ObdaZa
 				mny = 0;
 				mxx = mxx + 20;
 				mxy = mxy + 20;
-				for (int i = 0; i < 36; i++) {
+				for (int i = 0; i < 72; i++) {
 					if (Pt [i].X >= 0 || Pt [i].Y >= 0) {
 						Pt [i].X = Pt [i].X + 10;
 						Pt [i].Y = Pt [i].Y + 10;
@@ -282,7 +282,7 @@ namespace ObdaZa
 			var rect1 = new SKRect (ex + ((float)mnx), ey + ((float)mny), ex + (float)mxx, ey + (float)mxy);
 			cv.DrawRect (rect1, paint1);
 
-			for (int i = 0; i < 36; i++) {
+			for (int i = 0; i < 72; i++) {
 				if (Pt [i].X > 0 || (Pt [i].Y > 0 && i != idx)) {
 					cv.DrawCircle(ex+((float)Pt[i].X),ey+((float)Pt[i].Y),5,paint2);
 				}
@@ -297,12 +297,12 @@ namespace ObdaZa
 			if (Loc.X != 0 && Loc.Y != 0) {
 				float cx = 360f + (float)Loc.Y - (float)MinX;
 				float cy = 180f - (float)Loc.X - (float)MinY;
-				cx = cx * ((float)sc +10 );
-				cy = cy * ((float)sc +10);
+				cx = cx * (float)sc + 10;
+				cy = cy * (float)sc + 10;
 
 				if ((MaxX - MinX) > (MaxY - MinY)) {
 					float xx = cx;
-					cx = cy;
+					cx = (float)mxx - cy;
 					cy = xx;
 				}
 		

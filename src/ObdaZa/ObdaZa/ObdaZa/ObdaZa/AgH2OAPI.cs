@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
-using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 
 namespace ObdaZa

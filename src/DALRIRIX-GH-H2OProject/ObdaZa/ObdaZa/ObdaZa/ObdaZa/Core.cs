@@ -8,10 +8,12 @@ namespace ObdaZa
 {
     public class Core
     {
+        public static string ApiUrl = "https://cropdata.example/api/";
+
         public static async Task<AgH2OAPI> GetLogin(string username, string pw)
         {
 
-                var items=await DataService.getDataFromService("https://cropdata.example/api/security/token",username,pw).ConfigureAwait(false);
+                var items=await DataService.getDataFromService(ApiUrl + "security/token",username,pw).ConfigureAwait(false);
 
                 if (items != null)
                 {
@@ -27,7 +29,7 @@ namespace ObdaZa
 
         public static async Task<DUs> GetDUs(string token,int id)
         {
-                var items = await DataService.getDUDataFromService("https://cropdata.example/api/DUS?id=" + id, token).ConfigureAwait(false);
+                var items = await DataService.getDUDataFromService(ApiUrl + "DUS?id=" + id, token).ConfigureAwait(false);
 
             if (items["Err"] != null && items["Err"] != "")
             {
@@ -138,7 +140,7 @@ namespace ObdaZa
 
         public static async Task<DUFV> PutDUs(string token, string id,Newtonsoft.Json.Linq.JObject json)
         {
-            var items = await DataService.putDUDataToService("https://cropdata.example/api/DUS?id=" + id, token, json).ConfigureAwait(false);
+            var items = await DataService.putDUDataToService(ApiUrl + "DUS?id=" + id, token, json).ConfigureAwait(false);
             if (items["DU"] != null && items["FV"] != null)
             {
 
@@ -159,7 +161,7 @@ namespace ObdaZa
 
         public static async Task<Accounts> GetAccounts(string token,string id)
         {
-            var items = await DataService.getAccountsDataFromService( "https://cropdata.example/api/Accounts?id=" + id, token).ConfigureAwait(false);
+            var items = await DataService.getAccountsDataFromService( ApiUrl + "Accounts?id=" + id, token).ConfigureAwait(false);
             if (items["Account"]!= null)
             {
                 Accounts accs = new Accounts();
