@@ -65,6 +65,7 @@ static class Program
                 ListView list => string.Concat(list.ItemsSource?.Cast<object>().Select((item, k) => "\n   " + (k + 1) + ". " + Cell(list, item)) ?? new string[0]),
                 _ => ""
             };
+            if (view.IsFocused) text += " (focus)";
             if (view.Scale != 1 || view.TranslationX != 0 || view.TranslationY != 0)
                 text += $"(scale {view.Scale:0.##}, translation {view.TranslationX:0}, {view.TranslationY:0})";
             Console.WriteLine(n + " " + view.GetType().Name + " " + view.Name + ": " + text);
