@@ -9,15 +9,14 @@ namespace SkiaSharp.Views.Forms
         SKImageInfo info;
 
         public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
-        public SKImage Picture { get; private set; }
 
         public SKImage Paint(int width, int height)
         {
             info = new SKImageInfo(width, height);
             using (var surface = SKSurface.Create(info))
             {
-                PaintSurface?.Invoke(this, new SKPaintSurfaceEventArgs { Surface = surface, Info = info });
-                return Picture = surface.Snapshot();
+                PaintSurface?.Invoke(this, new SKPaintSurfaceEventArgs { Surface = surface });
+                return surface.Snapshot();
             }
         }
 
@@ -30,6 +29,5 @@ namespace SkiaSharp.Views.Forms
     public class SKPaintSurfaceEventArgs : EventArgs
     {
         public SKSurface Surface { get; set; }
-        public SKImageInfo Info { get; set; }
     }
 }

@@ -197,7 +197,7 @@ namespace Xamarin.Forms
 
         internal virtual void SendAppearing() => OnAppearing();
 
-        internal virtual void SendDisappearing() => OnDisappearing();
+        internal void SendDisappearing() => OnDisappearing();
     }
 
     public class ContentPage : Page
@@ -214,8 +214,6 @@ namespace Xamarin.Forms
         public override IEnumerable<Element> LogicalChildren => new[] { RootPage };
 
         internal override void SendAppearing() => RootPage.SendAppearing();
-
-        internal override void SendDisappearing() => RootPage.SendDisappearing();
     }
 
     public interface INavigation
