@@ -65,11 +65,15 @@ namespace ObdaZa.Tests
             double lat = emitter < 36 ? emitters.Lat[emitter] : emitters.Lat2[emitter - 36];
             double lon = emitter < 36 ? emitters.Lon[emitter] : emitters.Lon2[emitter - 36];
             Forms.Run(() => CrossGeolocator.Current.ReportPosition(lat, lon));
-            Assert.Equal(lat + ", " + lon, Find<Label>("LblErr").Text);
+            var label = Find<Label>("LblErr");
+            Assert.Equal(lat + ", " + lon, label.Text);
             Assert.InRange(SKPoint.Distance(Centre(map, SKColors.Blue), chosen), 0, 4);
 
             Tap(Find<Button>("BtnBack"));
             Assert.IsType<DUPage>(Top);
+            FindEmitter(account, emitter);
+            Forms.Run(() => CrossGeolocator.Current.ReportPosition(1, 1));
+            Assert.Equal(lat + ", " + lon, label.Text); // the closed map no longer follows the GPS
         }
 
         [Fact]

@@ -14,13 +14,13 @@ namespace ObdaZa.Tests
     {
         static readonly string server = AgH2OServer.Start("--urls", "http://127.0.0.1:0").Urls.First();
 
-        protected static App Start()
+        protected static App Start(string api = "/api/")
         {
             Forms.Init(Device.Android);
             App.DisplayScreenWidth = 720;
             App.DisplayScreenHeight = 1280;
             App.DisplayScaleFactor = 2;
-            Core.ApiUrl = server + "/api/";
+            Core.ApiUrl = server + api;
             Plugin.Geolocator.CrossGeolocator.Current.StopListeningAsync();
             var app = new App();
             Forms.LoadApplication(app);
@@ -42,9 +42,9 @@ namespace ObdaZa.Tests
 
         protected static void Tap(Button button) => Forms.Run(button.SendClicked);
 
-        protected static void Login(string user, string password)
+        protected static void Login(string user, string password, string api = "/api/")
         {
-            Start();
+            Start(api);
             Find<Entry>("UserName").Text = user;
             Find<Entry>("Password").Text = password;
             Tap(Find<StackLayout>("GrpLogin").Children.OfType<Button>().Single());
@@ -89,9 +89,10 @@ namespace ObdaZa.Tests
         [Theory]
         [InlineData("grower", "wrong", "The user name or password is incorrect.")]
         [InlineData("visitor", "secret", "No paid DU accounts available")]
-        public void LoginShowsWhyNoAccountsAreListed(string user, string password, string error)
+        [InlineData("grower", "secret", "Unable to log in", "/")] // the reply is not JSON
+        public void LoginShowsWhyNoAccountsAreListed(string user, string password, string error, string api = "/api/")
         {
-            Login(user, password);
+            Login(user, password, api);
             Assert.Equal(error, Find<Label>("LblErr").Text);
             Assert.False(Find<StackLayout>("GrpDU").IsVisible);
         }

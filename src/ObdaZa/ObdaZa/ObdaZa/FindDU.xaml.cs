@@ -109,6 +109,7 @@ namespace ObdaZa
 
 		protected override async void OnDisappearing ()
 		{
+			CrossGeolocator.Current.PositionChanged -= Current_PositionChanged;
 			await CrossGeolocator.Current.StopListeningAsync ();
 		}
 

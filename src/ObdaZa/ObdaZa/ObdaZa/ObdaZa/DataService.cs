@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace ObdaZa
@@ -21,7 +23,7 @@ namespace ObdaZa
         public static Task<dynamic> putDUDataToService(string url, string token, JObject json) =>
             Send(HttpMethod.Put, url, token, new StringContent(json.ToString(), Encoding.UTF8, "application/json"));
 
-        static async Task<dynamic> Send(HttpMethod method, string url, string token, HttpContent content)   // the reply whatever its status; null when unreachable
+        static async Task<dynamic> Send(HttpMethod method, string url, string token, HttpContent content)   // the reply whatever its status; null when unreachable or not JSON
         {
             var request = new HttpRequestMessage(method, url) { Content = content };
             if (token != null) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -30,7 +32,7 @@ namespace ObdaZa
                 var response = await client.SendAsync(request).ConfigureAwait(false);
                 return JObject.Parse(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
             }
-            catch (HttpRequestException)
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is JsonReaderException)
             {
                 return null;
             }

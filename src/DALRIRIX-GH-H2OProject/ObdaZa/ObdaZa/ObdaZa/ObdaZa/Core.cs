@@ -31,7 +31,7 @@ namespace ObdaZa
         {
                 var items = await DataService.getDUDataFromService(ApiUrl + "DUS?id=" + id, token).ConfigureAwait(false);
 
-            if (items["Err"] != null && items["Err"] != "")
+            if (items?["Err"] != null && items["Err"] != "")
             {
                 return new DUs()
                 {
@@ -41,7 +41,7 @@ namespace ObdaZa
                 };
 
             }
-            else if (items["DU"] != null)
+            else if (items?["DU"] != null)
             {
                 DUs du = new DUs();
 
@@ -141,7 +141,7 @@ namespace ObdaZa
         public static async Task<DUFV> PutDUs(string token, string id,Newtonsoft.Json.Linq.JObject json)
         {
             var items = await DataService.putDUDataToService(ApiUrl + "DUS?id=" + id, token, json).ConfigureAwait(false);
-            if (items["DU"] != null && items["FV"] != null)
+            if (items?["DU"] != null && items["FV"] != null)
             {
 
 
@@ -162,7 +162,7 @@ namespace ObdaZa
         public static async Task<Accounts> GetAccounts(string token,string id)
         {
             var items = await DataService.getAccountsDataFromService( ApiUrl + "Accounts?id=" + id, token).ConfigureAwait(false);
-            if (items["Account"]!= null)
+            if (items?["Account"]!= null)
             {
                 Accounts accs = new Accounts();
                 accs.Account = new List<Account>();
