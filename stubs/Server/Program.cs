@@ -18,7 +18,7 @@ public static class AgH2OServer
         var data = JsonSerializer.Deserialize<Data>(typeof(AgH2OServer).Assembly.GetManifestResourceStream("data.json"));
         var logins = new ConcurrentDictionary<string, User>();
         var readings = new ConcurrentDictionary<int, double[]>();
-        var denied = Results.Unauthorized();
+        var denied = Results.Json(new { Message = "Authorization has been denied for this request." }, statusCode: 401);
         var noTest = Results.Json(new { Err = "No DU test for this account" });
 
         User Caller(HttpRequest request) => logins.GetValueOrDefault(request.Headers.Authorization.ToString().Replace("Bearer ", ""));
@@ -31,7 +31,7 @@ public static class AgH2OServer
                 return Results.Json(new { error = "invalid_grant", error_description = "The user name or password is incorrect." }, statusCode: 400);
             var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
             logins[token] = user;
-            return Results.Json(new { access_token = token, loginid = user.LoginID });
+            return Results.Json(new { access_token = token, token_type = "bearer", loginid = user.LoginID });
         });
 
         app.MapGet("/api/Accounts", (HttpRequest request, string id) =>

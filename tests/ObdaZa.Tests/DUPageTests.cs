@@ -73,7 +73,7 @@ namespace ObdaZa.Tests
             Assert.IsType<DUPage>(Top);
             FindEmitter(account, emitter);
             Forms.Run(() => CrossGeolocator.Current.ReportPosition(1, 1));
-            Assert.Equal(lat + ", " + lon, label.Text); // the closed map no longer follows the GPS
+            Assert.Equal(lat + ", " + lon, label.Text);
         }
 
         [Fact]

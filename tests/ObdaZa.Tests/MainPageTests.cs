@@ -89,7 +89,7 @@ namespace ObdaZa.Tests
         [Theory]
         [InlineData("grower", "wrong", "The user name or password is incorrect.")]
         [InlineData("visitor", "secret", "No paid DU accounts available")]
-        [InlineData("grower", "secret", "Unable to log in", "/")] // the reply is not JSON
+        [InlineData("grower", "secret", "Unable to log in", "/")]
         public void LoginShowsWhyNoAccountsAreListed(string user, string password, string error, string api = "/api/")
         {
             Login(user, password, api);
