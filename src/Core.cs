@@ -49,8 +49,7 @@ namespace ObdaZa
 
                 foreach (double dt in items["DU"])
                 {
-                    double d = dt;
-                    du.DU.Add(d);
+                    du.DU.Add(dt);
 
                 }
 
@@ -59,8 +58,7 @@ namespace ObdaZa
                 {
                     foreach (double dt in items["Lat"])
                     {
-                        double d = dt;
-                        du.Lat.Add(d);
+                        du.Lat.Add(dt);
 
                     }
                 }
@@ -71,8 +69,7 @@ namespace ObdaZa
                 {
                     foreach (double dt in items["Lon"])
                     {
-                        double d = dt;
-                        du.Lon.Add(d);
+                        du.Lon.Add(dt);
 
                     }
                 }
@@ -83,8 +80,7 @@ namespace ObdaZa
 
                     foreach (double dt in items["DU2"])
                     {
-                        double d = dt;
-                        du.DU2.Add(d);
+                        du.DU2.Add(dt);
 
                     }//foreach
 
@@ -94,8 +90,7 @@ namespace ObdaZa
                     {
                         foreach (double dt in items["Lat2"])
                         {
-                            double d = dt;
-                            du.Lat2.Add(d);
+                            du.Lat2.Add(dt);
 
                         }
                     }//lat2 if
@@ -106,8 +101,7 @@ namespace ObdaZa
                     {
                         foreach (double dt in items["Lon2"])
                         {
-                            double d = dt;
-                            du.Lon2.Add(d);
+                            du.Lon2.Add(dt);
 
                         }
                     }//lon2 if

@@ -186,11 +186,11 @@ namespace ObdaZa
 			if (cvtflg == false) {
 				double sx, sy;
 				if ((MaxX - MinX) > (MaxY - MinY)) {
-					sx = (double)((yc - 30) / (MaxX - MinX));
-					sy = (double)((xc - 30) / (MaxY - MinY));
+					sx = (yc - 30) / (MaxX - MinX);
+					sy = (xc - 30) / (MaxY - MinY);
 				} else {
-					sx = (double)((xc - 30) / (MaxX - MinX));
-					sy = (double)((yc - 30) / (MaxY - MinY));
+					sx = (xc - 30) / (MaxX - MinX);
+					sy = (yc - 30) / (MaxY - MinY);
 				}
 
 				if (sx > sy) {

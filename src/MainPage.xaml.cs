@@ -68,9 +68,8 @@ namespace ObdaZa
                     GrpLogin.IsVisible = false;
                     string token = Application.Current.Properties["token"] as string;
                     string loginid = Application.Current.Properties["loginid"] as string;
-                    Accounts AcctNbrs = await Core.GetAccounts(token, loginid);
-                    Accts = AcctNbrs;
-                    if (AcctNbrs != null)
+                    Accts = await Core.GetAccounts(token, loginid);
+                    if (Accts != null)
                     {
                         Accounts.ItemsSource = Accts.Account;
                         GrpDU.IsVisible = true;
@@ -101,17 +100,17 @@ namespace ObdaZa
         }
         public async void AcctItemTapped(object o, ItemTappedEventArgs e)                 // Account selected
         {
-            var AcctNbr = e.Item as Account;
-            DUid = AcctNbr.CompanyID;
+            var Acct = e.Item as Account;
+            DUid = Acct.CompanyID;
             if (Application.Current.Properties.ContainsKey("token"))
             {
                 string token = (string)Application.Current.Properties["token"];
                 if (token != null)
                 {
-                    DUs CompDUsXML = await Core.GetDUs(token, DUid);
-                    if (CompDUsXML != null)
+                    DUs CompDUs = await Core.GetDUs(token, DUid);
+                    if (CompDUs != null)
                     {
-                        Application.Current.Properties["DUs"] = CompDUsXML;
+                        Application.Current.Properties["DUs"] = CompDUs;
                         Application.Current.Properties["DUid"] = DUid.ToString();
                         NavigationPage pg = new NavigationPage(new DUPage());
                         await Application.Current.MainPage.Navigation.PushModalAsync(pg);
